@@ -29,6 +29,8 @@ namespace TimeStampClient
         private Button buttonCopyReport2;
         private ToolStripStatusLabel labelDateTimeNow;
         private ToolStripStatusLabel labelUptime;
+        private StatusStrip statusStrip1;
+        private System.Windows.Forms.Timer timerClock;
         private GroupBox groupBoxTSASettings;
         private TextBox textBoxTsaUrl;
         private Label labelTSAServerURL;
@@ -419,6 +421,13 @@ namespace TimeStampClient
             }
         }
 
+        private void timerClock_Tick(object sender, EventArgs e)
+        {
+            labelDateTimeNow.Text = "System time: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            var up = DateTime.Now - System.Diagnostics.Process.GetCurrentProcess().StartTime;
+            labelUptime.Text = "Up Time: " + up.ToString(up.TotalDays >= 1 ? "d\\.hh\\:mm\\:ss" : "hh\\:mm\\:ss");
+        }
+
         private void buttonQuit_Click(object sender, EventArgs e)
         {
             Close();
@@ -746,6 +755,7 @@ namespace TimeStampClient
 
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TimeStampClient));
             this.buttonQuit = new System.Windows.Forms.Button();
             this.labelTimeout = new System.Windows.Forms.Label();
@@ -757,6 +767,8 @@ namespace TimeStampClient
             this.buttonCopyReport2 = new System.Windows.Forms.Button();
             this.labelDateTimeNow = new System.Windows.Forms.ToolStripStatusLabel();
             this.labelUptime = new System.Windows.Forms.ToolStripStatusLabel();
+            this.statusStrip1 = new System.Windows.Forms.StatusStrip();
+            this.timerClock = new System.Windows.Forms.Timer(this.components);
             this.groupBoxTSASettings = new System.Windows.Forms.GroupBox();
             this.checkBoxRequiresAuthentication = new System.Windows.Forms.CheckBox();
             this.textBoxPassword = new System.Windows.Forms.TextBox();
@@ -813,6 +825,7 @@ namespace TimeStampClient
             this.groupBox3.SuspendLayout();
             this.groupBox2.SuspendLayout();
             this.groupBox1.SuspendLayout();
+            this.statusStrip1.SuspendLayout();
             this.SuspendLayout();
             // 
             // buttonQuit
@@ -841,6 +854,22 @@ namespace TimeStampClient
             this.labelUptime.Spring = true;
             this.labelUptime.Text = "Up Time: - ";
             this.labelUptime.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            // 
+            // statusStrip1
+            // 
+            this.statusStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.labelDateTimeNow,
+            this.labelUptime});
+            this.statusStrip1.Location = new System.Drawing.Point(0, 518);
+            this.statusStrip1.Name = "statusStrip1";
+            this.statusStrip1.Size = new System.Drawing.Size(1000, 22);
+            this.statusStrip1.TabIndex = 53;
+            // 
+            // timerClock
+            // 
+            this.timerClock.Enabled = true;
+            this.timerClock.Interval = 1000;
+            this.timerClock.Tick += new System.EventHandler(this.timerClock_Tick);
             // 
             // groupBoxTSASettings
             // 
@@ -1459,6 +1488,7 @@ namespace TimeStampClient
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             this.ClientSize = new System.Drawing.Size(1000, 540);
             this.MinimumSize = new System.Drawing.Size(760, 580);
+            this.Controls.Add(this.statusStrip1);
             this.Controls.Add(this.tabControl1);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.Sizable;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
@@ -1481,7 +1511,10 @@ namespace TimeStampClient
             this.groupBox2.ResumeLayout(false);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
+            this.statusStrip1.ResumeLayout(false);
+            this.statusStrip1.PerformLayout();
             this.ResumeLayout(false);
+            this.PerformLayout();
         }
     }
 }
