@@ -21,6 +21,8 @@ namespace TimeStampClient.Tests
         public readonly TimeStampClient Form;
         private readonly System.Windows.Forms.Timer _closer = new System.Windows.Forms.Timer { Interval = 200 };
         public int MessageBoxesClosed;
+        /// <summary>What is done with a dialog that a job opens; by default it is closed.</summary>
+        public Action<Form> OnDialog = f => f.Close();
 
         public FormDriver()
         {
@@ -31,7 +33,7 @@ namespace TimeStampClient.Tests
                 foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToList())
                 {
                     MessageBoxesClosed++;
-                    box.Close();
+                    OnDialog(box);
                 }
             };
             _closer.Start();
@@ -83,7 +85,8 @@ namespace TimeStampClient.Tests
         public void Dispose()
         {
             _closer.Dispose();
-            Form.Close();
+            if (!Form.IsDisposed)
+                Form.Close();
             Form.Dispose();
             Application.DoEvents();
         }
