@@ -36,10 +36,8 @@ namespace TimeStampClient
             int timeoutSeconds, CancellationToken ct)
         {
             using (var cts = CancellationTokenSource.CreateLinkedTokenSource(ct))
-            using (var request = new HttpRequestMessage(HttpMethod.Post, url))
+            using (var request = Post(url, body, "application/timestamp-query"))
             {
-                request.Content = new ByteArrayContent(body);
-                request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/timestamp-query");
                 if (user != null)
                     request.Headers.Authorization = new AuthenticationHeaderValue("Basic",
                         Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)));
@@ -84,12 +82,14 @@ namespace TimeStampClient
         public static Task<byte[]> TryPostAsync(string url, byte[] body, string contentType, int timeoutSeconds,
             CancellationToken ct)
         {
-            return TrySendAsync(() =>
-            {
-                var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new ByteArrayContent(body) };
-                request.Content.Headers.ContentType = new MediaTypeHeaderValue(contentType);
-                return request;
-            }, timeoutSeconds, ct);
+            return TrySendAsync(() => Post(url, body, contentType), timeoutSeconds, ct);
+        }
+
+        private static HttpRequestMessage Post(string url, byte[] body, string contentType)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new ByteArrayContent(body) };
+            request.Content.Headers.ContentType = new MediaTypeHeaderValue(contentType);
+            return request;
         }
 
         /// <summary>
