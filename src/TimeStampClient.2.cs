@@ -421,10 +421,15 @@ namespace TimeStampClient
             }
         }
 
+        /// <summary>
+        /// Read once, so the clock's tick does not open the process each second.
+        /// </summary>
+        private static readonly DateTime ProcessStart = System.Diagnostics.Process.GetCurrentProcess().StartTime;
+
         private void timerClock_Tick(object sender, EventArgs e)
         {
             labelDateTimeNow.Text = "System time: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            var up = DateTime.Now - System.Diagnostics.Process.GetCurrentProcess().StartTime;
+            var up = DateTime.Now - ProcessStart;
             labelUptime.Text = "Up Time: " + up.ToString(up.TotalDays >= 1 ? "d\\.hh\\:mm\\:ss" : "hh\\:mm\\:ss");
         }
 
