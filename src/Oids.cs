@@ -65,7 +65,7 @@ namespace TimeStampClient
             {
                 var id = new DerObjectIdentifier(oid);
                 return DigestUtilities.GetAlgorithmName(id) ?? SignerUtilities.GetEncodingName(id) ??
-                    ECNamedCurveTable.GetName(id) ?? oid;
+                    ECNamedCurveTable.GetName(id) ?? new Oid(oid).FriendlyName ?? oid;
             }
             catch
             {

@@ -72,6 +72,7 @@ namespace TimeStampClient.Tests
                 var report = d.RunTest();
                 Assert.Contains("PKIStatus: 0 (granted)", report);
                 Assert.Contains("Signature: Valid", report);
+                Assert.Contains("Signature algorithm: RSA (1.2.840.113549.1.1.1)", report);
                 Assert.Contains("/ocsp: GOOD", report);
                 Assert.Contains("/ca.crl: certificate not revoked", report);
             }
