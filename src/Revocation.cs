@@ -236,6 +236,31 @@ namespace TimeStampClient
             }
         }
 
+        /// <summary>
+        /// True when the issuer signed the OCSP answer, or a certificate in the answer that the
+        /// issuer signed with the OCSP signing purpose (RFC 6960, 4.2.2.2) did.
+        /// </summary>
+        private static bool SignedByIssuerOrDelegate(BasicOcspResp basic, X509Certificate issuer)
+        {
+            if (basic.Verify(issuer.GetPublicKey()))
+                return true;
+            foreach (X509Certificate responder in basic.GetCerts())
+            {
+                try
+                {
+                    // Verify throws when the issuer did not sign the responder certificate
+                    responder.Verify(issuer.GetPublicKey());
+                    IList<DerObjectIdentifier> eku = responder.GetExtendedKeyUsage();
+                    if (eku != null && eku.Contains(KeyPurposeID.id_kp_OCSPSigning) && basic.Verify(responder.GetPublicKey()))
+                        return true;
+                }
+                catch
+                {
+                }
+            }
+            return false;
+        }
+
         private static async Task<ReportItem> CheckOcspAsync(X509Certificate cert, X509Certificate issuer, string url, DateTime genTimeUtc, CancellationToken ct)
         {
             try
@@ -265,7 +290,13 @@ namespace TimeStampClient
                 if (basic.Responses.Length == 0)
                     return new ReportItem(Section, "OCSP", url + ": empty response", Level.Warn);
 
+                // The answer counts only when it is signed by the issuer or by a responder that the
+                // issuer named for OCSP signing, and when it is about this certificate.
+                if (!SignedByIssuerOrDelegate(basic, issuer))
+                    return new ReportItem(Section, "OCSP", url + ": the response signature is NOT valid, revocation status UNKNOWN", Level.Warn);
                 SingleResp sr = basic.Responses[0];
+                if (!sr.GetCertID().SerialNumber.Equals(cert.SerialNumber) || !sr.GetCertID().MatchesIssuer(issuer))
+                    return new ReportItem(Section, "OCSP", url + ": the response is about another certificate, revocation status UNKNOWN", Level.Warn);
                 // Both null and the Good object mean good.
                 object status = sr.GetCertStatus(); // null = good
                 string detail = " (thisUpdate " + sr.ThisUpdate.ToString("u") + ")";

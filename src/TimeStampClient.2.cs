@@ -187,16 +187,33 @@ namespace TimeStampClient
             var sw = System.Diagnostics.Stopwatch.StartNew();
             try
             {
-                var hashOid = SelectedHashOid();
-                var imprint = PrepareImprint(hashOid);
-                var request = BuildRequest(imprint, hashOid);
+                // This runs on a worker thread, so the controls are read on the UI thread.
+                TimeStampRequest request = null;
+                string url = null, user = null, password = null;
+                var timeout = 0;
+                try
+                {
+                    Invoke(new Action(() =>
+                    {
+                        var hashOid = SelectedHashOid();
+                        var imprint = PrepareImprint(hashOid);
+                        request = BuildRequest(imprint, hashOid);
+                        // With authentication off, the user is null; the password text is still
+                        // passed along.
+                        user = checkBoxRequiresAuthentication.Checked ? textBoxUsername.Text : null;
+                        url = textBoxTsaUrl.Text.Trim();
+                        password = textBoxPassword.Text;
+                        timeout = (int)numericUpDownTimeout.Value;
+                    }));
+                }
+                // Mono wraps what the UI thread threw; the error shown is the original one.
+                catch (System.Reflection.TargetInvocationException ex)
+                {
+                    throw ex.InnerException;
+                }
                 var body = request.GetEncoded();
 
-                // With authentication off, the user is null; the password text is still passed
-                // along.
-                var user = checkBoxRequiresAuthentication.Checked ? textBoxUsername.Text : null;
-                o.Http = await TsaHttpClient.PostAsync(textBoxTsaUrl.Text.Trim(), body, user,
-                    textBoxPassword.Text, (int)numericUpDownTimeout.Value, ct);
+                o.Http = await TsaHttpClient.PostAsync(url, body, user, password, timeout, ct);
                 // Taken right after the HTTP exchange, so the time spent analysing the response
                 // and checking revocation is not counted as download time.
                 o.Ms = sw.Elapsed.TotalMilliseconds;

@@ -1,4 +1,6 @@
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Win32;
 
 namespace TimeStampClient
@@ -50,6 +52,20 @@ namespace TimeStampClient
         private static string ReadString(RegistryKey key, string name, string def)
         {
             try { object v = key.GetValue(name); return v == null ? def : v.ToString(); }
+            catch { return def; }
+        }
+
+        /// <summary>
+        /// Decrypts the password that SaveConfiguration stored. A password stored as text before is
+        /// read as it is, and is encrypted at the next save.
+        /// </summary>
+        private static string ReadPassword(RegistryKey key, string def)
+        {
+            try
+            {
+                byte[] v = key.GetValue("Password") as byte[];
+                return v == null ? ReadString(key, "Password", def) : Encoding.UTF8.GetString(ProtectedData.Unprotect(v, null, DataProtectionScope.CurrentUser));
+            }
             catch { return def; }
         }
 
@@ -106,7 +122,8 @@ namespace TimeStampClient
                     Write(key, "TsaUrl", settings.TsaUrl);
                     Write(key, "RequiresAuthentication", settings.RequiresAuthentication);
                     Write(key, "Username", settings.Username);
-                    Write(key, "Password", settings.Password);
+                    // The password is kept encrypted for this Windows user (DPAPI), not as text.
+                    Write(key, "Password", ProtectedData.Protect(Encoding.UTF8.GetBytes(settings.Password), null, DataProtectionScope.CurrentUser));
                     Write(key, "RequiresPolicyOid", settings.RequiresPolicyOid);
                     Write(key, "PolicyOid", settings.PolicyOid);
                     Write(key, "IncludeNonce", settings.IncludeNonce);
@@ -136,7 +153,7 @@ namespace TimeStampClient
                     settings.TsaUrl = ReadString(key, "TsaUrl", settings.TsaUrl);
                     settings.RequiresAuthentication = ReadBool(key, "RequiresAuthentication", settings.RequiresAuthentication);
                     settings.Username = ReadString(key, "Username", settings.Username);
-                    settings.Password = ReadString(key, "Password", settings.Password);
+                    settings.Password = ReadPassword(key, settings.Password);
                     settings.RequiresPolicyOid = ReadBool(key, "RequiresPolicyOid", settings.RequiresPolicyOid);
                     settings.PolicyOid = ReadString(key, "PolicyOid", settings.PolicyOid);
                     settings.IncludeNonce = ReadBool(key, "IncludeNonce", settings.IncludeNonce);

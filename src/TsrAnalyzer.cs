@@ -795,6 +795,9 @@ namespace TimeStampClient
                                 ? "  (install the TSA root certificate to trust it)" : ""),
                             Level.Warn);
                     }
+                    // Disposing the chain does not release the certificates offered as intermediates.
+                    foreach (var extra in chainBuilder.ChainPolicy.ExtraStore)
+                        extra.Dispose();
                 }
             }
             catch (Exception ex)

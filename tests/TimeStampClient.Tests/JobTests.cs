@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -228,6 +229,7 @@ namespace TimeStampClient.Tests
             {
                 d.Find<NumericUpDown>("numericUpDownParallel").Value = 8;
                 d.Find<ComboBox>("comboBoxHashAlgorithm").SelectedIndex = 2;
+                d.Find<TextBox>("textBoxPassword").Text = "s3cret";
                 d.Form.Close();
             }
             using (var d = new FormDriver())
@@ -235,9 +237,12 @@ namespace TimeStampClient.Tests
                 Assert.Equal(_stub.Url, d.Text("textBoxTsaUrl"));
                 Assert.Equal(8, d.Find<NumericUpDown>("numericUpDownParallel").Value);
                 Assert.Equal("SHA384", d.Text("comboBoxHashAlgorithm"));
+                Assert.Equal("s3cret", d.Text("textBoxPassword"));
             }
             using (var key = Registry.CurrentUser.CreateSubKey(FormDriver.KeyPath))
             {
+                // The password is not stored as text
+                Assert.DoesNotContain("s3cret", Encoding.UTF8.GetString((byte[])key.GetValue("Password")));
                 key.SetValue("TimeoutSeconds", 601);
                 key.SetValue("HashAlgorithm", 4);
             }

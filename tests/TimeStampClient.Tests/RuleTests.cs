@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -7,7 +8,10 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Ocsp;
+using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.X509;
 using Xunit;
@@ -145,12 +149,58 @@ namespace TimeStampClient.Tests
         public void UnreachableResponderAndCrlLeaveTheStatusUnknown()
         {
             X509Certificate signer, ca;
+            int port;
             using (var stub = new TsaStub())
+            {
                 signer = Signer(Send(stub.Url, Request()), out ca);
+                port = stub.Port;
+            }
             var items = Revocation.CheckAsync(signer, ca, DateTime.UtcNow, CancellationToken.None).Result;
             Assert.All(items, i => Assert.Equal(Level.Warn, i.Level));
             Assert.Contains("no answer, revocation status UNKNOWN", items.Single(i => i.Name == "OCSP").Value);
             Assert.Contains("could not be downloaded, revocation status UNKNOWN", items.Single(i => i.Name == "CRL").Value);
+
+            // A responder at the same address that answers GOOD under a key the issuer never named
+            var keys = GeneratorUtilities.GetKeyPairGenerator("RSA");
+            keys.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+            var other = keys.GenerateKeyPair();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            try
+            {
+                var answering = Task.Run(() =>
+                {
+                    // The OCSP request, then the CRL download
+                    for (var n = 0; n < 2; n++)
+                    {
+                        var context = listener.GetContext();
+                        if (context.Request.HttpMethod == "POST")
+                        {
+                            var body = new MemoryStream();
+                            context.Request.InputStream.CopyTo(body);
+                            var gen = new BasicOcspRespGenerator(other.Public);
+                            gen.AddResponse(new OcspReq(body.ToArray()).GetRequestList()[0].GetCertID(), CertificateStatus.Good);
+                            var answer = new OCSPRespGenerator().Generate(OCSPRespGenerator.Successful,
+                                gen.Generate("SHA256WithRSA", other.Private, null, DateTime.UtcNow)).GetEncoded();
+                            context.Response.OutputStream.Write(answer, 0, answer.Length);
+                        }
+                        else
+                        {
+                            context.Response.StatusCode = 404;
+                        }
+                        context.Response.Close();
+                    }
+                });
+                items = Revocation.CheckAsync(signer, ca, DateTime.UtcNow, CancellationToken.None).Result;
+                answering.Wait();
+                Assert.Equal(Level.Warn, items.Single(i => i.Name == "OCSP").Level);
+                Assert.Contains("the response signature is NOT valid, revocation status UNKNOWN", items.Single(i => i.Name == "OCSP").Value);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Fact]
