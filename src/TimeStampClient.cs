@@ -60,17 +60,17 @@ namespace TimeStampClient
         private CheckBox checkBoxSendMultipleRequests;
         private Button buttonRestoreDefaults;
         private TabControl tabControl1;
-        private TabPage tabPage1;
-        private TabPage tabPage2;
-        private Button button2;
-        private GroupBox groupBox3;
+        private TabPage tabPageClient;
+        private TabPage tabPageVerifier;
+        private Button buttonQuit2;
+        private GroupBox groupBoxVerificationResult;
         private RichTextBox labelResultTSA;
-        private GroupBox groupBox2;
-        private RichTextBox labelTSAInfoTSA;
-        private GroupBox groupBox1;
-        private Label label1;
+        private GroupBox groupBoxVerifierInformation;
+        private RichTextBox labelInfoTSA;
+        private GroupBox groupBoxVerifierFiles;
+        private Label labelTimeStampResponse;
         private TextBox textBoxTimeStampResponse;
-        private Label labelDigitallySign;
+        private Label labelOriginalDocument;
         private Button buttonSelectTheTimeStampResponse;
         private Button buttonSelectOriginalDocument;
         private TextBox textBoxOriginalDocument;
@@ -308,8 +308,8 @@ namespace TimeStampClient
         {
             InitializeComponent();
             groupBoxInformation.PerformLayout();
-            groupBox2.PerformLayout();
-            groupBox3.PerformLayout();
+            groupBoxVerifierInformation.PerformLayout();
+            groupBoxVerificationResult.PerformLayout();
             // Settings are loaded before InterfaceCoherence so the enabled states match the loaded
             // check boxes.
             LoadConfiguration(false);
@@ -465,8 +465,8 @@ namespace TimeStampClient
             try
             {
                 // On the verifier tab, the verdict text is placed above the detailed report.
-                var text = tabControl1.SelectedTab == tabPage1 ? labelInfo.Text : labelTSAInfoTSA.Text;
-                if (tabControl1.SelectedTab == tabPage2 && labelResultTSA.TextLength > 0)
+                var text = tabControl1.SelectedTab == tabPageClient ? labelInfo.Text : labelInfoTSA.Text;
+                if (tabControl1.SelectedTab == tabPageVerifier && labelResultTSA.TextLength > 0)
                     text = labelResultTSA.Text + Environment.NewLine + Environment.NewLine + text;
                 if (text.Length > 0) Clipboard.SetText(text);
             }
@@ -619,7 +619,7 @@ namespace TimeStampClient
             // Old results are cleared so a previous verdict is not shown next to a newly chosen
             // file.
             labelResultTSA.Clear();
-            labelTSAInfoTSA.Clear();
+            labelInfoTSA.Clear();
             var file = new OpenFileDialog();
             file.Multiselect = false;
             file.Filter = "Original Document *.*|*.*";
@@ -631,7 +631,7 @@ namespace TimeStampClient
         private void buttonSelectTheTimeStampResponse_Click(object sender, EventArgs e)
         {
             labelResultTSA.Clear();
-            labelTSAInfoTSA.Clear();
+            labelInfoTSA.Clear();
             var file = new OpenFileDialog();
             file.Multiselect = false;
             file.Filter = "Time Stamp Response / Token (*.tsr;*.tst;*.p7s;*.txt)|*.tsr;*.tst;*.p7s;*.txt|All files|*.*";
@@ -669,7 +669,7 @@ namespace TimeStampClient
                 verifyFileConfiguration();
 
                 labelResultTSA.Clear();
-                labelTSAInfoTSA.Text = "Please wait...";
+                labelInfoTSA.Text = "Please wait...";
 
                 var bytes = File.ReadAllBytes(textBoxTimeStampResponse.Text);
                 // No request is passed because this is a saved file with nothing to match against.
@@ -699,7 +699,7 @@ namespace TimeStampClient
                     }
                 }
 
-                ShowReport(labelTSAInfoTSA, result.Items);
+                ShowReport(labelInfoTSA, result.Items);
 
                 var revError = result.Items.Any(i => i.Section == "Revocation" && i.Level == Level.Error);
                 // Only the item named "Signature" decides the "altered" verdict. Other errors in
@@ -820,17 +820,17 @@ namespace TimeStampClient
             this.checkBoxSendMultipleRequests = new System.Windows.Forms.CheckBox();
             this.buttonRestoreDefaults = new System.Windows.Forms.Button();
             this.tabControl1 = new System.Windows.Forms.TabControl();
-            this.tabPage1 = new System.Windows.Forms.TabPage();
-            this.tabPage2 = new System.Windows.Forms.TabPage();
-            this.button2 = new System.Windows.Forms.Button();
-            this.groupBox3 = new System.Windows.Forms.GroupBox();
+            this.tabPageClient = new System.Windows.Forms.TabPage();
+            this.tabPageVerifier = new System.Windows.Forms.TabPage();
+            this.buttonQuit2 = new System.Windows.Forms.Button();
+            this.groupBoxVerificationResult = new System.Windows.Forms.GroupBox();
             this.labelResultTSA = new System.Windows.Forms.RichTextBox();
-            this.groupBox2 = new System.Windows.Forms.GroupBox();
-            this.labelTSAInfoTSA = new System.Windows.Forms.RichTextBox();
-            this.groupBox1 = new System.Windows.Forms.GroupBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.groupBoxVerifierInformation = new System.Windows.Forms.GroupBox();
+            this.labelInfoTSA = new System.Windows.Forms.RichTextBox();
+            this.groupBoxVerifierFiles = new System.Windows.Forms.GroupBox();
+            this.labelTimeStampResponse = new System.Windows.Forms.Label();
             this.textBoxTimeStampResponse = new System.Windows.Forms.TextBox();
-            this.labelDigitallySign = new System.Windows.Forms.Label();
+            this.labelOriginalDocument = new System.Windows.Forms.Label();
             this.buttonSelectTheTimeStampResponse = new System.Windows.Forms.Button();
             this.buttonSelectOriginalDocument = new System.Windows.Forms.Button();
             this.textBoxOriginalDocument = new System.Windows.Forms.TextBox();
@@ -842,11 +842,11 @@ namespace TimeStampClient
             this.tabControl1.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownTimeout)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownParallel)).BeginInit();
-            this.tabPage1.SuspendLayout();
-            this.tabPage2.SuspendLayout();
-            this.groupBox3.SuspendLayout();
-            this.groupBox2.SuspendLayout();
-            this.groupBox1.SuspendLayout();
+            this.tabPageClient.SuspendLayout();
+            this.tabPageVerifier.SuspendLayout();
+            this.groupBoxVerificationResult.SuspendLayout();
+            this.groupBoxVerifierInformation.SuspendLayout();
+            this.groupBoxVerifierFiles.SuspendLayout();
             this.statusStrip1.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -1322,8 +1322,8 @@ namespace TimeStampClient
             // 
             // tabControl1
             // 
-            this.tabControl1.Controls.Add(this.tabPage1);
-            this.tabControl1.Controls.Add(this.tabPage2);
+            this.tabControl1.Controls.Add(this.tabPageClient);
+            this.tabControl1.Controls.Add(this.tabPageVerifier);
             this.tabControl1.Location = new System.Drawing.Point(12, 12);
             this.tabControl1.Name = "tabControl1";
             this.tabControl1.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right);
@@ -1331,60 +1331,60 @@ namespace TimeStampClient
             this.tabControl1.Size = new System.Drawing.Size(976, 516);
             this.tabControl1.TabIndex = 52;
             // 
-            // tabPage1
+            // tabPageClient
             // 
-            this.tabPage1.Controls.Add(this.groupBoxTSASettings);
-            this.tabPage1.Controls.Add(this.buttonRestoreDefaults);
-            this.tabPage1.Controls.Add(this.groupBoxTSARequest);
-            this.tabPage1.Controls.Add(this.groupBoxInformation);
-            this.tabPage1.Controls.Add(this.buttonQuit);
-            this.tabPage1.Controls.Add(this.buttonCancel);
-            this.tabPage1.Controls.Add(this.buttonCopyReport);
-            this.tabPage1.Controls.Add(this.buttonRunTheTest);
-            this.tabPage1.Location = new System.Drawing.Point(4, 22);
-            this.tabPage1.Name = "tabPage1";
-            this.tabPage1.Padding = new System.Windows.Forms.Padding(3);
-            this.tabPage1.Size = new System.Drawing.Size(968, 490);
-            this.tabPage1.TabIndex = 0;
-            this.tabPage1.Text = "Time Stamp Client";
-            this.tabPage1.UseVisualStyleBackColor = true;
+            this.tabPageClient.Controls.Add(this.groupBoxTSASettings);
+            this.tabPageClient.Controls.Add(this.buttonRestoreDefaults);
+            this.tabPageClient.Controls.Add(this.groupBoxTSARequest);
+            this.tabPageClient.Controls.Add(this.groupBoxInformation);
+            this.tabPageClient.Controls.Add(this.buttonQuit);
+            this.tabPageClient.Controls.Add(this.buttonCancel);
+            this.tabPageClient.Controls.Add(this.buttonCopyReport);
+            this.tabPageClient.Controls.Add(this.buttonRunTheTest);
+            this.tabPageClient.Location = new System.Drawing.Point(4, 22);
+            this.tabPageClient.Name = "tabPageClient";
+            this.tabPageClient.Padding = new System.Windows.Forms.Padding(3);
+            this.tabPageClient.Size = new System.Drawing.Size(968, 490);
+            this.tabPageClient.TabIndex = 0;
+            this.tabPageClient.Text = "Time Stamp Client";
+            this.tabPageClient.UseVisualStyleBackColor = true;
             // 
-            // tabPage2
+            // tabPageVerifier
             // 
-            this.tabPage2.Controls.Add(this.button2);
-            this.tabPage2.Controls.Add(this.buttonCopyReport2);
-            this.tabPage2.Controls.Add(this.groupBox3);
-            this.tabPage2.Controls.Add(this.groupBox2);
-            this.tabPage2.Controls.Add(this.groupBox1);
-            this.tabPage2.Controls.Add(this.buttonCheckTSAResponse);
-            this.tabPage2.Location = new System.Drawing.Point(4, 22);
-            this.tabPage2.Name = "tabPage2";
-            this.tabPage2.Padding = new System.Windows.Forms.Padding(3);
-            this.tabPage2.Size = new System.Drawing.Size(968, 490);
-            this.tabPage2.TabIndex = 1;
-            this.tabPage2.Text = "Time Stamp Verifier";
-            this.tabPage2.UseVisualStyleBackColor = true;
+            this.tabPageVerifier.Controls.Add(this.buttonQuit2);
+            this.tabPageVerifier.Controls.Add(this.buttonCopyReport2);
+            this.tabPageVerifier.Controls.Add(this.groupBoxVerificationResult);
+            this.tabPageVerifier.Controls.Add(this.groupBoxVerifierInformation);
+            this.tabPageVerifier.Controls.Add(this.groupBoxVerifierFiles);
+            this.tabPageVerifier.Controls.Add(this.buttonCheckTSAResponse);
+            this.tabPageVerifier.Location = new System.Drawing.Point(4, 22);
+            this.tabPageVerifier.Name = "tabPageVerifier";
+            this.tabPageVerifier.Padding = new System.Windows.Forms.Padding(3);
+            this.tabPageVerifier.Size = new System.Drawing.Size(968, 490);
+            this.tabPageVerifier.TabIndex = 1;
+            this.tabPageVerifier.Text = "Time Stamp Verifier";
+            this.tabPageVerifier.UseVisualStyleBackColor = true;
             // 
-            // button2
+            // buttonQuit2
             // 
-            this.button2.Location = new System.Drawing.Point(888, 424);
-            this.button2.Name = "button2";
-            this.button2.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
-            this.button2.Size = new System.Drawing.Size(48, 23);
-            this.button2.TabIndex = 57;
-            this.button2.Text = "Exit";
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.buttonQuit_Click);
+            this.buttonQuit2.Location = new System.Drawing.Point(888, 424);
+            this.buttonQuit2.Name = "buttonQuit2";
+            this.buttonQuit2.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
+            this.buttonQuit2.Size = new System.Drawing.Size(48, 23);
+            this.buttonQuit2.TabIndex = 57;
+            this.buttonQuit2.Text = "Exit";
+            this.buttonQuit2.UseVisualStyleBackColor = true;
+            this.buttonQuit2.Click += new System.EventHandler(this.buttonQuit_Click);
             // 
-            // groupBox3
+            // groupBoxVerificationResult
             // 
-            this.groupBox3.Controls.Add(this.labelResultTSA);
-            this.groupBox3.Location = new System.Drawing.Point(6, 210);
-            this.groupBox3.Name = "groupBox3";
-            this.groupBox3.Size = new System.Drawing.Size(364, 206);
-            this.groupBox3.TabIndex = 55;
-            this.groupBox3.TabStop = false;
-            this.groupBox3.Text = "Timestamp Verification Result";
+            this.groupBoxVerificationResult.Controls.Add(this.labelResultTSA);
+            this.groupBoxVerificationResult.Location = new System.Drawing.Point(6, 210);
+            this.groupBoxVerificationResult.Name = "groupBoxVerificationResult";
+            this.groupBoxVerificationResult.Size = new System.Drawing.Size(364, 206);
+            this.groupBoxVerificationResult.TabIndex = 55;
+            this.groupBoxVerificationResult.TabStop = false;
+            this.groupBoxVerificationResult.Text = "Timestamp Verification Result";
             // 
             // labelResultTSA
             // 
@@ -1400,53 +1400,53 @@ namespace TimeStampClient
             this.labelResultTSA.Size = new System.Drawing.Size(684, 164);
             this.labelResultTSA.TabIndex = 1;
             // 
-            // groupBox2
+            // groupBoxVerifierInformation
             // 
-            this.groupBox2.Controls.Add(this.labelTSAInfoTSA);
-            this.groupBox2.Location = new System.Drawing.Point(376, 6);
-            this.groupBox2.Name = "groupBox2";
-            this.groupBox2.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right);
-            this.groupBox2.Size = new System.Drawing.Size(586, 410);
-            this.groupBox2.TabIndex = 54;
-            this.groupBox2.TabStop = false;
-            this.groupBox2.Text = "Time Stamp Response Information";
+            this.groupBoxVerifierInformation.Controls.Add(this.labelInfoTSA);
+            this.groupBoxVerifierInformation.Location = new System.Drawing.Point(376, 6);
+            this.groupBoxVerifierInformation.Name = "groupBoxVerifierInformation";
+            this.groupBoxVerifierInformation.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right);
+            this.groupBoxVerifierInformation.Size = new System.Drawing.Size(586, 410);
+            this.groupBoxVerifierInformation.TabIndex = 54;
+            this.groupBoxVerifierInformation.TabStop = false;
+            this.groupBoxVerifierInformation.Text = "Time Stamp Response Information";
             // 
-            // labelTSAInfoTSA
+            // labelInfoTSA
             // 
-            this.labelTSAInfoTSA.Location = new System.Drawing.Point(6, 16);
-            this.labelTSAInfoTSA.Name = "labelTSAInfoTSA";
-            this.labelTSAInfoTSA.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.labelTSAInfoTSA.ReadOnly = true;
-            this.labelTSAInfoTSA.BorderStyle = System.Windows.Forms.BorderStyle.None;
-            this.labelTSAInfoTSA.BackColor = System.Drawing.SystemColors.Control;
-            this.labelTSAInfoTSA.DetectUrls = false;
-            this.labelTSAInfoTSA.WordWrap = true;
-            this.labelTSAInfoTSA.Font = new System.Drawing.Font("Consolas", 8.5F);
-            this.labelTSAInfoTSA.Size = new System.Drawing.Size(314, 173);
-            this.labelTSAInfoTSA.TabIndex = 0;
+            this.labelInfoTSA.Location = new System.Drawing.Point(6, 16);
+            this.labelInfoTSA.Name = "labelInfoTSA";
+            this.labelInfoTSA.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.labelInfoTSA.ReadOnly = true;
+            this.labelInfoTSA.BorderStyle = System.Windows.Forms.BorderStyle.None;
+            this.labelInfoTSA.BackColor = System.Drawing.SystemColors.Control;
+            this.labelInfoTSA.DetectUrls = false;
+            this.labelInfoTSA.WordWrap = true;
+            this.labelInfoTSA.Font = new System.Drawing.Font("Consolas", 8.5F);
+            this.labelInfoTSA.Size = new System.Drawing.Size(314, 173);
+            this.labelInfoTSA.TabIndex = 0;
             // 
-            // groupBox1
+            // groupBoxVerifierFiles
             // 
-            this.groupBox1.Controls.Add(this.label1);
-            this.groupBox1.Controls.Add(this.textBoxTimeStampResponse);
-            this.groupBox1.Controls.Add(this.labelDigitallySign);
-            this.groupBox1.Controls.Add(this.buttonSelectTheTimeStampResponse);
-            this.groupBox1.Controls.Add(this.buttonSelectOriginalDocument);
-            this.groupBox1.Controls.Add(this.textBoxOriginalDocument);
-            this.groupBox1.Location = new System.Drawing.Point(6, 6);
-            this.groupBox1.Name = "groupBox1";
-            this.groupBox1.Size = new System.Drawing.Size(364, 198);
-            this.groupBox1.TabIndex = 53;
-            this.groupBox1.TabStop = false;
+            this.groupBoxVerifierFiles.Controls.Add(this.labelTimeStampResponse);
+            this.groupBoxVerifierFiles.Controls.Add(this.textBoxTimeStampResponse);
+            this.groupBoxVerifierFiles.Controls.Add(this.labelOriginalDocument);
+            this.groupBoxVerifierFiles.Controls.Add(this.buttonSelectTheTimeStampResponse);
+            this.groupBoxVerifierFiles.Controls.Add(this.buttonSelectOriginalDocument);
+            this.groupBoxVerifierFiles.Controls.Add(this.textBoxOriginalDocument);
+            this.groupBoxVerifierFiles.Location = new System.Drawing.Point(6, 6);
+            this.groupBoxVerifierFiles.Name = "groupBoxVerifierFiles";
+            this.groupBoxVerifierFiles.Size = new System.Drawing.Size(364, 198);
+            this.groupBoxVerifierFiles.TabIndex = 53;
+            this.groupBoxVerifierFiles.TabStop = false;
             // 
-            // label1
+            // labelTimeStampResponse
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(6, 119);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(201, 13);
-            this.label1.TabIndex = 20;
-            this.label1.Text = "Select the associated timestamp file (.tsr):";
+            this.labelTimeStampResponse.AutoSize = true;
+            this.labelTimeStampResponse.Location = new System.Drawing.Point(6, 119);
+            this.labelTimeStampResponse.Name = "labelTimeStampResponse";
+            this.labelTimeStampResponse.Size = new System.Drawing.Size(201, 13);
+            this.labelTimeStampResponse.TabIndex = 20;
+            this.labelTimeStampResponse.Text = "Select the associated timestamp file (.tsr):";
             // 
             // textBoxTimeStampResponse
             // 
@@ -1456,14 +1456,14 @@ namespace TimeStampClient
             this.textBoxTimeStampResponse.Size = new System.Drawing.Size(305, 20);
             this.textBoxTimeStampResponse.TabIndex = 19;
             // 
-            // labelDigitallySign
+            // labelOriginalDocument
             // 
-            this.labelDigitallySign.AutoSize = true;
-            this.labelDigitallySign.Location = new System.Drawing.Point(6, 42);
-            this.labelDigitallySign.Name = "labelDigitallySign";
-            this.labelDigitallySign.Size = new System.Drawing.Size(110, 13);
-            this.labelDigitallySign.TabIndex = 11;
-            this.labelDigitallySign.Text = "Select the original file:";
+            this.labelOriginalDocument.AutoSize = true;
+            this.labelOriginalDocument.Location = new System.Drawing.Point(6, 42);
+            this.labelOriginalDocument.Name = "labelOriginalDocument";
+            this.labelOriginalDocument.Size = new System.Drawing.Size(110, 13);
+            this.labelOriginalDocument.TabIndex = 11;
+            this.labelOriginalDocument.Text = "Select the original file:";
             // 
             // buttonSelectTheTimeStampResponse
             // 
@@ -1527,12 +1527,12 @@ namespace TimeStampClient
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownTimeout)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownParallel)).EndInit();
             this.tabControl1.ResumeLayout(false);
-            this.tabPage1.ResumeLayout(false);
-            this.tabPage2.ResumeLayout(false);
-            this.groupBox3.ResumeLayout(false);
-            this.groupBox2.ResumeLayout(false);
-            this.groupBox1.ResumeLayout(false);
-            this.groupBox1.PerformLayout();
+            this.tabPageClient.ResumeLayout(false);
+            this.tabPageVerifier.ResumeLayout(false);
+            this.groupBoxVerificationResult.ResumeLayout(false);
+            this.groupBoxVerifierInformation.ResumeLayout(false);
+            this.groupBoxVerifierFiles.ResumeLayout(false);
+            this.groupBoxVerifierFiles.PerformLayout();
             this.statusStrip1.ResumeLayout(false);
             this.statusStrip1.PerformLayout();
             this.ResumeLayout(false);

@@ -265,7 +265,7 @@ namespace TimeStampClient.Tests
                 Assert.Equal(report, Clipboard.GetText());
                 var verdict = Verify(d, document, response);
                 d.Click("buttonCopyReport2");
-                Assert.Equal(verdict + Environment.NewLine + Environment.NewLine + d.Text("labelTSAInfoTSA"), Clipboard.GetText());
+                Assert.Equal(verdict + Environment.NewLine + Environment.NewLine + d.Text("labelInfoTSA"), Clipboard.GetText());
             }
         }
 
@@ -285,8 +285,8 @@ namespace TimeStampClient.Tests
                 var verdict = Verify(d, document, response);
                 Assert.StartsWith("The timestamp associated with the source file is NOT valid.", verdict);
                 Assert.Contains("The TSA certificate is revoked", verdict);
-                Assert.Contains("/ocsp: REVOKED", d.Text("labelTSAInfoTSA"));
-                Assert.Contains("/ca.crl: REVOKED", d.Text("labelTSAInfoTSA"));
+                Assert.Contains("/ocsp: REVOKED", d.Text("labelInfoTSA"));
+                Assert.Contains("/ca.crl: REVOKED", d.Text("labelInfoTSA"));
             }
         }
 
@@ -316,7 +316,7 @@ namespace TimeStampClient.Tests
                 file = document;
                 d.Click("buttonSelectOriginalDocument");
                 Assert.Equal(document, d.Text("textBoxOriginalDocument"));
-                d.Click("button2");
+                d.Click("buttonQuit2");
                 Assert.True(d.Form.IsDisposed);
             }
         }
