@@ -309,10 +309,8 @@ namespace TimeStampClient
                     detail += nextUpdate.HasValue
                         ? " [WARNING: the OCSP answer is expired, nextUpdate " + nextUpdate.Value.ToString("u") + "]"
                         : " [WARNING: the OCSP answer is older than 30 days]";
-                // This is true exactly when the stale notice was appended.
-                bool warn = detail.Contains("WARNING");
                 if (status == null || ReferenceEquals(status, CertificateStatus.Good))
-                    return new ReportItem(Section, "OCSP", url + ": GOOD" + detail, warn ? Level.Warn : Level.Ok);
+                    return new ReportItem(Section, "OCSP", url + ": GOOD" + detail, stale ? Level.Warn : Level.Ok);
                 RevokedStatus rev = status as RevokedStatus;
                 if (rev != null)
                     return new ReportItem(Section, "OCSP", url + ": REVOKED on " + rev.RevocationTime.ToString("u") + detail, Level.Error);

@@ -35,15 +35,15 @@ namespace TimeStampClient
 
     public class Settings
     {
-        private static string _COMPANY_NAME_ = "Example Software";
-        private static string _PRODUCT_NAME_ = "TSA Verifier";
+        private static string CompanyName = "Example Software";
+        private static string ProductName = "TSA Verifier";
 
         /// <summary>
         /// Opened under HKEY_CURRENT_USER, so each Windows user has separate settings.
         /// </summary>
         private static string KeyPath
         {
-            get { return "Software\\" + _COMPANY_NAME_ + "\\" + _PRODUCT_NAME_; }
+            get { return "Software\\" + CompanyName + "\\" + ProductName; }
         }
 
         /// <summary>

@@ -366,7 +366,7 @@ namespace TimeStampClient
                 {
                     // The Uri constructor throws on a relative or malformed address. Only that
                     // exception matters here.
-                    new Uri(textBoxTsaUrl.Text).ToString();
+                    new Uri(textBoxTsaUrl.Text);
                 }
                 catch (Exception ex)
                 {

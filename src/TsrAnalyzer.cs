@@ -27,7 +27,7 @@ namespace TimeStampClient
     public static class TsrAnalyzer
     {
         // id-pe-qcStatements
-        private static readonly DerObjectIdentifier QcStatementsOid = new DerObjectIdentifier("1.3.6.1.5.5.7.1.3");
+        private static readonly DerObjectIdentifier QcStatementsOid = X509Extensions.QCStatements;
         private static readonly DerObjectIdentifier EssSigningCert = PkcsObjectIdentifiers.IdAASigningCertificate;   // RFC 2634
         private static readonly DerObjectIdentifier EssSigningCertV2 = PkcsObjectIdentifiers.IdAASigningCertificateV2; // RFC 5816
 
@@ -234,8 +234,8 @@ namespace TimeStampClient
             r.Add(SecInfo, "Serial number", info.SerialNumber + "  (0x" + info.SerialNumber.ToString(16).ToUpperInvariant() + ")", Level.Info);
 
             r.GenTimeUtc = info.GenTime; // already UTC
-            string local = info.TstInfo.GenTime.TimeString;
-            r.Add(SecInfo, "Time (UTC)", local + "   (local: " + info.GenTime.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss.fff") + ")", Level.Info);
+            string genTime = info.TstInfo.GenTime.TimeString;
+            r.Add(SecInfo, "Time (UTC)", genTime + "   (local: " + info.GenTime.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss.fff") + ")", Level.Info);
             // A positive skew means the time stamp is earlier than this PC's clock.
             var skew = DateTime.UtcNow - info.GenTime;
             if (request != null)
@@ -292,9 +292,8 @@ namespace TimeStampClient
 
             if (info.Tsa != null)
             {
-                // GeneralName tag 4 is directoryName, which is printed as an X.500 name. Other
-                // choices use their ASN.1 text.
-                r.TsaName = info.Tsa.TagNo == 4
+                // A directoryName is printed as an X.500 name. Other choices use their ASN.1 text.
+                r.TsaName = info.Tsa.TagNo == GeneralName.DirectoryName
                     ? X509Name.GetInstance(info.Tsa.Name).ToString()
                     : info.Tsa.ToString();
                 r.Add(SecInfo, "TSA name (tsa field)", r.TsaName, Level.Info);
@@ -761,7 +760,7 @@ namespace TimeStampClient
             try
             {
                 using (var full = Oids.LoadCert(signer.GetEncoded()))
-                using (var chainBuilder = new System.Security.Cryptography.X509Certificates.X509Chain())
+                using (var chainBuilder = new X509Chain())
                 {
                     foreach (X509Certificate c in certs)
                     {
@@ -772,15 +771,15 @@ namespace TimeStampClient
                             chainBuilder.ChainPolicy.ExtraStore.Add(Oids.LoadCert(c.GetEncoded()));
                         }
                     }
-                    chainBuilder.ChainPolicy.RevocationMode = System.Security.Cryptography.X509Certificates.X509RevocationMode.NoCheck; // done separately
+                    chainBuilder.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck; // done separately
                     // Time validity errors do not fail the build. Validity at the time stamp time
                     // is reported from the certificate itself.
-                    chainBuilder.ChainPolicy.VerificationFlags = System.Security.Cryptography.X509Certificates.X509VerificationFlags.IgnoreNotTimeValid;
+                    chainBuilder.ChainPolicy.VerificationFlags = X509VerificationFlags.IgnoreNotTimeValid;
                     // X509Chain reads VerificationTime as local time, so the UTC generation time
                     // is converted first.
                     chainBuilder.ChainPolicy.VerificationTime = r.GenTimeUtc.ToLocalTime();
                     bool built = chainBuilder.Build(full);
-                    var status = chainBuilder.ChainStatus.Where(s => s.Status != System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.NoError).ToList();
+                    var status = chainBuilder.ChainStatus.Where(s => s.Status != X509ChainStatusFlags.NoError).ToList();
                     if (built)
                     {
                         // The last chain element is the root that Windows trusted.
@@ -790,8 +789,8 @@ namespace TimeStampClient
                     else
                     {
                         r.Add(SecChain, "Trust (Windows store)", string.Join("; ", status.Select(s => s.Status.ToString())) +
-                            (status.Any(s => s.Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot ||
-                                             s.Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.PartialChain)
+                            (status.Any(s => s.Status == X509ChainStatusFlags.UntrustedRoot ||
+                                             s.Status == X509ChainStatusFlags.PartialChain)
                                 ? "  (install the TSA root certificate to trust it)" : ""),
                             Level.Warn);
                     }
